@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using Solriro.Commands;
+using Solriro.Devices;
+using Solriro.Drivers;
+
+namespace Solriro
+{
+    public class SolriroManager
+    {
+        public SolriroManager()
+        {
+            EtherOptions = new EthernetSearchOptions();
+            UsbOptions = new UsbSearchOptions();
+            UseMock = true;
+        }
+        
+        public bool UseMock { get; set;} 
+
+        public EthernetSearchOptions EtherOptions { get; set;}
+        public UsbSearchOptions UsbOptions { get; set; }
+        
+        public bool UseDeviceManagerSearch { get; set; }
+
+
+
+        public IList<Device> GetDevices()
+        {
+            //デバイス管理のさぶるーちょ
+
+            SolriroLog.CounterStart("検索時間");
+
+            List<Device> devices = new List<Device>();
+
+            if (EtherOptions.UseSolriroSearch || EtherOptions.UseConfigWDSearch)
+            {
+                EthernetSearch ethernetSearch = new EthernetSearch();
+                devices.AddRange(ethernetSearch.GetDevices(EtherOptions));
+            }
+
+            if (UseDeviceManagerSearch)
+            {
+                DeviceManagerSearch deviceSearch = new DeviceManagerSearch();
+                devices.AddRange(deviceSearch.GetDevices());
+            }
+
+            if (UseMock)
+            {
+                devices.AddRange(DeviceMockManager.GetMockDevices());
+            }
+
+            SolriroLog.CounterStop("検索時間");
+
+            return devices;
+        }
+
+        public void LoadMocks()
+        {
+            DeviceMockManager.LoadMocks();
+        }
+    }
+}
