@@ -46,7 +46,7 @@ namespace Solriro
 			switch (nBootMode)
 			{
 				case BootAppType.Install:
-					DataPath = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\SOLNOTRO\\WinSolriro";
+					DataPath = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SOLNOTRO", "WinSolriro");
 					break;
 				case BootAppType.Portable:
 					DataPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
@@ -75,7 +75,7 @@ namespace Solriro
 			FileStream fs = null;
 			try
 			{
-				fs = new FileStream(SolriroResource.DataPath + "\\Products\\Products.xml", FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+				fs = new FileStream(Path.Combine(SolriroResource.DataPath, "Products", "Products.xml"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 			}
 			catch (Exception nException)
 			{

@@ -5,7 +5,7 @@ using System.Net.Sockets;
 namespace Solriro.Commands
 {
     //LANポート設定読み出し（UDP）
-    class WdCommReadCommand : WdCommand
+    public class WdCommReadCommand : WdCommand
     {
         public enum ComMode
         {
@@ -249,7 +249,7 @@ namespace Solriro.Commands
             wdResult.unitNameLength = response[0x09];
             wdResult.unitName = EthernetCommon.GetString(response, 0x0A, wdResult.unitNameLength);
             wdResult.passwordLength = response[0x0B + wdResult.unitNameLength];
-            wdResult.password = EthernetCommon.GetString(response, 0x0B + wdResult.unitNameLength, wdResult.passwordLength);
+            wdResult.password = EthernetCommon.GetString(response, 0x0C + wdResult.unitNameLength, wdResult.passwordLength);
             int offset = wdResult.unitNameLength + wdResult.passwordLength;
             wdResult.dhcp = response[0x0C + offset];
 

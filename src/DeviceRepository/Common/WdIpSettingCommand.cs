@@ -7,7 +7,7 @@ namespace Solriro.Commands
     /// <summary>
     /// IPアドレス変更コマンドのクラス
     /// </summary>
-    class WdIpSettingCommand : WdCommand
+    public class WdIpSettingCommand : WdCommand
     {
         /// <summary>
         /// コマンド

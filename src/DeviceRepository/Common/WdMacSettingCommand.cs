@@ -7,7 +7,7 @@ namespace Solriro.Commands
     /// <summary>
     /// MACアドレス変更コマンド（UDP）のクラス
     /// </summary>
-    class WdMacSettingCommand : WdCommand
+    public class WdMacSettingCommand : WdCommand
     {
         /// <summary>
         /// コマンド

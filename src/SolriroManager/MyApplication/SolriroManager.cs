@@ -57,5 +57,39 @@ namespace Solriro
         {
             DeviceMockManager.LoadMocks();
         }
+
+        /// <summary>
+        /// WDコマンドをブロードキャストし、最初の正しい応答をコマンドに渡す
+        /// </summary>
+        /// <param name="command">送信するコマンド</param>
+        /// <returns>応答があればtrue</returns>
+        public bool SendCommand(WdCommand command)
+        {
+            UdpConnector connector = new UdpConnector();
+            if (!connector.Open(9090, EtherOptions.LocalIp))
+            {
+                return false;
+            }
+
+            connector.Broadcast(command.GetBytes());
+            for (int i = 0; i < 10; i++)
+            {
+                System.Threading.Thread.Sleep(100);
+                connector.Receive();
+            }
+
+            bool received = false;
+            foreach (byte[] response in connector.RecivedData)
+            {
+                if (command.ValidResponse(response))
+                {
+                    command.SetResponse(response);
+                    received = true;
+                    break;
+                }
+            }
+            connector.Close();
+            return received;
+        }
     }
 }

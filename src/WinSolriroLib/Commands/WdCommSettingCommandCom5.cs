@@ -3,7 +3,7 @@ using System.Text;
 
 namespace Solriro.Commands
 {
-	internal class WdCommSettingCommandCom5 : WdCommand
+	public class WdCommSettingCommandCom5 : WdCommand
 	{
 		protected struct TWdCommSettingCommand
 		{

@@ -8,7 +8,7 @@ namespace Solriro.Devices
 {
 	public class DeviceMockManager
 	{
-		private static string mock_Path = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + @"\MockDevs\";
+		private static string mock_Path = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar + "MockDevs" + Path.DirectorySeparatorChar;
 		private static Dictionary<string, Device> webMockDic = new Dictionary<string, Device>();
 		private static IList<Device> mocks = new List<Device>();
 

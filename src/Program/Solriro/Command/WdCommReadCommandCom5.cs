@@ -1,10 +1,10 @@
 using System;
-using Solriro.Devices.EthernetOptions;
+using static Solriro.Devices.EthernetOptions;
 using Solriro.Utility;
 
 namespace Solriro.Commands
 {
-    internal class WdCommReadCommandCom5 : WdCommand
+    public class WdCommReadCommandCom5 : WdCommand
     {
         protected struct TWdCommReadCommand
         {

@@ -2,7 +2,7 @@ using System;
 
 namespace Solriro.Commands
 {
-    internal class WdCommSettingCommand : WdCommand
+    public class WdCommSettingCommand : WdCommand
     {
         protected struct TWdCommSettingCommand
         {
@@ -151,11 +151,11 @@ namespace Solriro.Commands
             EthernetCommon.ConvMacAddr(macAddress, ref bMac, 0);
             this.wdCommand.macAddress = bMac;
             byte[] bUnt = null;
-            EthernetCommon.ConvMacAddr(unitName, ref bUnt, 0);
+            bUnt = EthernetCommon.GetBytes(unitName);
             this.wdCommand.unitName = bUnt;
             
             byte[] bPas = null;
-            EthernetCommon.ConvMacAddr(password, ref bPas, 0);
+            bPas = EthernetCommon.GetBytes(password);
             this.wdCommand.password = bPas;
             this.wdCommand.dhcp = dhcp;
             this.wdCommand.ipAddress = EthernetCommon.SwapUS32(EthernetCommon.ConvIp(ipAddress));

@@ -2,7 +2,7 @@ using System;
 
 namespace Solriro.Commands
 {
-    internal class WdFirmupNotifyCommand : WdCommand
+    public class WdFirmupNotifyCommand : WdCommand
     {
         protected struct TWdFirmupNotifyCommand
         {

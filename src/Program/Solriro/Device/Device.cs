@@ -1,8 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-using Solriro.Networking;
-using Solriro.Devices.EthernetOptions;
+using static Solriro.Devices.EthernetOptions;
 
 namespace Solriro.Devices
 {
@@ -40,6 +39,7 @@ namespace Solriro.Devices
             this.GroupId = groupId;
             this.Name = name;
             this.ConnectionInfo = connectionInfo;
+            this.EthernetOptions = connectionInfo.Ethernet;
             this.FirmwareVersion = version;
             this.Password = password;
             this.Status = status;

@@ -3,7 +3,7 @@ namespace Solriro.Commands
     /// <summary>
     /// デバイスに送信するコマンドの基底クラスです
     /// </summary>
-    internal abstract class WdCommand : ICommand
+    public abstract class WdCommand : ICommand
     {
         protected const byte WDCOMMAND_HEAD = 0x88;
         /// <summary>
