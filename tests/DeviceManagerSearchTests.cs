@@ -46,6 +46,27 @@ namespace WinSolriroLib.Tests
         }
 
         [Fact]
+        public void EntityWithoutPortNameDoesNotStopTheSearch()
+        {
+            File.WriteAllLines(PnPFile, new[]
+            {
+                "DeviceID=USB\\VID_04DA&PID_4208\\NODRV123\tCaption=SF-4D",
+                "DeviceID=USB\\VID_04DA&PID_4207\\A1B2C3D4\tCaption=SF-C20 USB Serial Port (COM3)",
+            });
+            try
+            {
+                var devices = Manager().GetDevices().OrderBy(d => d.Name).ToList();
+
+                Assert.Equal(new[] { "SF-4D", "SF-C20" }, devices.Select(d => d.Name));
+                Assert.Equal(new[] { string.Empty, "COM3" }, devices.Select(d => d.ConnectionInfo.VirtualComName));
+            }
+            finally
+            {
+                File.Delete(PnPFile);
+            }
+        }
+
+        [Fact]
         public void NoPnPFileGivesNoDevices()
         {
             File.Delete(PnPFile);

@@ -1,5 +1,9 @@
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Solriro.Devices;
 using Solriro.Drivers;
 using Xunit;
@@ -62,10 +66,87 @@ namespace WinSolriroLib.Tests
                 Assert.Equal("STATUS\r", connector.GetResponse());
 
                 Assert.False(connector.Open(unit));
+
+                connector.Close();
+                Assert.True(connector.Open(unit));
+                connector.BlockSendCommand("AGAIN");
+                Assert.Equal("AGAIN\r", connector.GetResponse());
+
+                // Without its "\r" the unit sends nothing back: the status says receiving until the read times out.
+                received.Reset();
+                connector.NewLine = string.Empty;
+                connector.SendCommand("NO END");
+                Thread.Sleep(300);
+                Assert.Equal(TcpConnector.ResponseStatus.Recieving, connector.GetResponseStatus());
+                Assert.True(received.Wait(5000));
+                Assert.Equal(TcpConnector.ResponseStatus.ReadTimeout, connector.GetResponseStatus());
+                Assert.Equal(string.Empty, connector.GetResponse());
             }
             finally
             {
                 connector.Close();
+            }
+        }
+
+        [Fact]
+        public void TcpConnectorReportsAClosedConnectionAsFailed()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var connector = new TcpConnector();
+            try
+            {
+                Assert.True(connector.Open(LoopbackDevice(listener)));
+                listener.AcceptTcpClient().Close();
+                for (int send = 0; send < 3; send++)
+                {
+                    connector.BlockSendCommand("READ");
+                    Assert.Equal(TcpConnector.ResponseStatus.ReadTimeout, connector.GetResponseStatus());
+                }
+            }
+            finally
+            {
+                connector.Close();
+                listener.Stop();
+            }
+        }
+
+        private static Device LoopbackDevice(TcpListener listener)
+        {
+            var ether = new EthernetOptions { IpAddress = "127.0.0.1", Port1 = (ushort)((IPEndPoint)listener.LocalEndpoint).Port };
+            return new Device(new DeviceId(0x21, Units.MacA), null, "Loopback", new ConnectionInfo { Type = ConnectionInfo.Types.Ether, Ethernet = ether }, "1.00", "PASSWORD", null, null);
+        }
+
+        [Fact]
+        public void TcpConnectorWaitsForAReplySentInParts()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task server = Task.Run(() =>
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    client.NoDelay = true;
+                    NetworkStream stream = client.GetStream();
+                    stream.Read(new byte[64], 0, 64);
+                    stream.Write(Encoding.ASCII.GetBytes("OK,"), 0, 3);
+                    Thread.Sleep(30);
+                    stream.Write(Encoding.ASCII.GetBytes("12\r"), 0, 3);
+                }
+            });
+            var connector = new TcpConnector();
+            try
+            {
+                Assert.True(connector.Open(LoopbackDevice(listener)));
+                connector.BlockSendCommand("READ");
+                Assert.Equal(TcpConnector.ResponseStatus.Recieved, connector.GetResponseStatus());
+                Assert.Equal("OK,12\r", connector.GetResponse());
+                Assert.True(server.Wait(5000));
+            }
+            finally
+            {
+                connector.Close();
+                listener.Stop();
             }
         }
     }

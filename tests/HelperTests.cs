@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using Solriro.Commands;
@@ -65,6 +66,18 @@ namespace WinSolriroLib.Tests
             Assert.Equal(DeviceStatus.ErrorTypes.Warning, copy.Status.Error);
             Assert.Equal(DeviceStatus.ToolCtrlTypes.Locked, copy.Status.ToolCtrl);
             Assert.Null(DeepCopyHelper.DeepCopy<Device>(null));
+        }
+
+        [Fact]
+        public void DeviceIdsWithEqualContentAreOneKeyAndNoneIsNull()
+        {
+            byte[] code = { 0x04, 0x01, 0, 0, 0, 0, 0x41, 0x42, 0x43, 0x44, 0x45, 0x46 };
+            var ids = new HashSet<DeviceId>
+            {
+                new DeviceId(code), new DeviceId((byte[])code.Clone()), new DeviceId(0x21, Units.MacA), new DeviceId(0x21, Units.MacA),
+            };
+            Assert.Equal(2, ids.Count);
+            Assert.False(new DeviceId(0x21, Units.MacA) == null);
         }
 
         [Fact]

@@ -50,7 +50,7 @@ namespace WinSolriroLib.Tests
         public void MacChangeIsReportedBySearchAndFirmwareNoticeSucceeds()
         {
             const string newMac = "00:80:4C:00:00:AA";
-            var change = new WdMacSettingCommand(Units.MacA, Units.User, Units.PasswordA, newMac, "LOT00042");
+            var change = new WdMacSettingCommand(Units.MacA, Units.User, Units.PasswordA, newMac, "LOT42");
             Assert.True(manager.SendCommand(change));
             try
             {

@@ -139,7 +139,7 @@ namespace Solriro.Commands
             Array.Copy(wdCommand.newMacAddress, 0, Data, offset, 6);
             offset += 6;
 
-            Array.Copy(wdCommand.lotNumber, 0, Data, offset, 8);
+            Array.Copy(wdCommand.lotNumber, 0, Data, offset, Math.Min(wdCommand.lotNumber.Length, 8));
             offset += 8;
 
             Array.Resize(ref Data, offset);

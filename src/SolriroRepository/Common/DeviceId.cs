@@ -181,7 +181,7 @@ namespace Solriro.Devices
             }
             else
             {
-                isEqual = id1.macAddress.Equals(id2.macAddress);
+                isEqual = (object)id2 != null && id1.macAddress.Equals(id2.macAddress);
             }
 
             return isEqual;
@@ -238,7 +238,7 @@ namespace Solriro.Devices
         /// <returns>ハッシュ</returns>
         public override int GetHashCode()
         {
-            return deviceCode.GetHashCode();
+            return (this.wdCode != 0) ? this.macAddress.GetHashCode() : BitConverter.ToString(this.deviceCode).GetHashCode();
         }
 
         /// <summary>
@@ -249,7 +249,7 @@ namespace Solriro.Devices
         public override bool Equals(object obj)
         {
             var id = obj as DeviceId;
-            if (obj == null) return false;
+            if ((object)id == null) return false;
             return this == id;
         }
         #endregion

@@ -251,7 +251,7 @@ namespace Solriro.Commands
             Array.Resize(ref data, offset + ByteSize + 1);
 
             data[Index++] = (byte)ByteSize;
-            GetBytes(str, 0, str.Length, data, Index);
+            GetBytes(str, 0, (str ?? string.Empty).Length, data, Index);
             Index += ByteSize;
 
             return Index;
@@ -272,7 +272,7 @@ namespace Solriro.Commands
 
             Array.Resize(ref data, offset + ByteSize);
 
-            GetBytes(str, 0, str.Length, data, Index);
+            GetBytes(str, 0, (str ?? string.Empty).Length, data, Index);
             Index += ByteSize;
 
             return Index;

@@ -25,7 +25,10 @@ namespace Solriro.Devices
             }
 
             XmlDocument doc = new XmlDocument();
-            doc.Load(stream);
+            using (stream)
+            {
+                doc.Load(stream);
+            }
 
             XmlNode categospesNode = doc["Top"]["Categories"];
             foreach (XmlNode node in categospesNode.ChildNodes)

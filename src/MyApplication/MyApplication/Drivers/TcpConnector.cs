@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using Solriro.Devices;
 using System.Threading;
 using System.IO;
+using System.Runtime.CompilerServices;
 
 namespace Solriro.Drivers
 {
@@ -85,6 +86,7 @@ namespace Solriro.Drivers
             if (networkStream != null)
             {
                 networkStream.Close();
+                networkStream = null;
             }
         }
 
@@ -101,13 +103,25 @@ namespace Solriro.Drivers
             this.DoSendCommand(command);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void DoSendCommand(object command)
         {
+            responseStatus = ResponseStatus.Recieving;
             string s = (string)command;
             
             s += this.NewLine;
 
-            networkStream.Write(Encoding.ASCII.GetBytes(s), 0, Encoding.ASCII.GetBytes(s).Length);
+            try
+            {
+                networkStream.Write(Encoding.ASCII.GetBytes(s), 0, Encoding.ASCII.GetBytes(s).Length);
+            }
+            catch (System.IO.IOException)
+            {
+                responseStatus = ResponseStatus.ReadTimeout;
+                response = string.Empty;
+                OnResponseReceivedEvent(EventArgs.Empty);
+                return;
+            }
 
             networkStream.ReadTimeout = 1000;
 
@@ -134,12 +148,15 @@ namespace Solriro.Drivers
                 if (length == 0)
                 {
                     Console.WriteLine("サーバーが切断しました。");
+                    responseStatus = ResponseStatus.ReadTimeout;
+                    response = string.Empty;
+                    OnResponseReceivedEvent(EventArgs.Empty);
                     return;
                 }
 
                 memoryStream.Write(buffer, 0, length);
             }
-            while (networkStream.DataAvailable);
+            while (networkStream.DataAvailable || (tcp.Client.Poll(100 * 1000, SelectMode.SelectRead) && tcp.Available > 0)); // 続きが100ms以内に届けば読む
 
             response = Encoding.ASCII.GetString(memoryStream.ToArray());
             responseStatus = ResponseStatus.Recieved;

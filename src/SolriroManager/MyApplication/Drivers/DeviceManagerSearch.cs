@@ -78,7 +78,7 @@ namespace Solriro.Drivers
             // 接続情報
             ConnectionInfo connectionInfo = new ConnectionInfo();
             connectionInfo.Type = ConnectionInfo.Types.VirtualCom;
-            connectionInfo.VirtualComName = mc[0].Groups[1].Value;
+            connectionInfo.VirtualComName = (mc.Count > 0) ? mc[0].Groups[1].Value : string.Empty;
 
             return DeviceFactory.CreateDevice(uniqueId, GroupId.Empty, productName, connectionInfo, "x.xx", "PASSWORD", null, null);
         }
