@@ -91,7 +91,7 @@ namespace Solriro.Commands
 
         public WdCommReadCommand()
         {
-            wdCommand.wdHeader.header = 0x88;
+            wdCommand.wdHeader.header = WDCOMMAND_HEAD;
             wdCommand.wdHeader.command = WdCommandCode.SetRead;
             wdCommand.wdHeader.extended = 0x00;
         }
@@ -190,11 +190,11 @@ namespace Solriro.Commands
         //基本動作メソッド -------------------------------------------------------------------
         public override bool ValidResponse(byte[] response)
         {
-            if ((response == null) || (response.Length < 3))
+            if ((response == null) || (response.Length < WDCOMMAND_HEADER_LENGTH))
             {
                 return false;
             }
-            if ((response[0] != 0x88) || (response[1] != 0xd0))
+            if ((response[0] != WDCOMMAND_HEAD) || (response[1] != 0xd0))
             {
                 return false;
             }

@@ -91,7 +91,7 @@ namespace Solriro.Commands
 
         public WdCommReadCommandCom5(string macAddr)
         {
-            this.wdCommand.wdHeader.header = 0x88;
+            this.wdCommand.wdHeader.header = WDCOMMAND_HEAD;
             this.wdCommand.wdHeader.command = WdCommandCode.SetReadV101;
             this.wdCommand.wdHeader.extended = 0x00;
 
@@ -184,7 +184,7 @@ namespace Solriro.Commands
 
         public override bool ValidResponse(byte[] response)
         {
-            if ((response[0] != 0x88) ||
+            if ((response[0] != WDCOMMAND_HEAD) ||
                 (response[1] != 0xD2))
             {
                 return false;

@@ -143,7 +143,7 @@ namespace Solriro.Commands
                 TWdCom com2
                 )
         {
-            this.wdCommand.wdHeader.header = 0x88;
+            this.wdCommand.wdHeader.header = WDCOMMAND_HEAD;
             this.wdCommand.wdHeader.command = WdCommandCode.SetWrite;
             this.wdCommand.wdHeader.extended = 0x00;
 
@@ -175,7 +175,7 @@ namespace Solriro.Commands
 
         public override bool ValidResponse(byte[] response)
         {
-            if ((response[0] != 0x88) ||
+            if ((response[0] != WDCOMMAND_HEAD) ||
                 (response[1] != 0xD1)
                 )
             {

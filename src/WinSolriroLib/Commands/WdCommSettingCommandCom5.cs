@@ -31,7 +31,7 @@ namespace Solriro.Commands
 			, string ipAddr, string subnetMask, string gateway
 			, WdCommReadCommandCom5.TWdNetBase com1, WdCommReadCommandCom5.TWdNetMode com2)
 		{
-			wdCommand.wdHeader.header = 0x88;
+			wdCommand.wdHeader.header = WDCOMMAND_HEAD;
 			wdCommand.wdHeader.command = WdCommandCode.SetWriteV101;
 			wdCommand.wdHeader.extended = 0x00;
 
@@ -54,11 +54,11 @@ namespace Solriro.Commands
 		/// <returns></returns>
 		public override bool ValidResponse(byte[] response)
 		{
-			if (response.Length < 3) {
+			if (response.Length < WDCOMMAND_HEADER_LENGTH) {
 				return false;
 			}
 
-			if ((response[0] != 0x88) || (response[1] != 0xD3))
+			if ((response[0] != WDCOMMAND_HEAD) || (response[1] != 0xD3))
 			{
 				return false;
 			}

@@ -23,7 +23,7 @@ namespace Solriro.Commands
 
         public WdFirmupNotifyCommand(string macAddress, string userName, string password, string fileName)
         {
-            this.wdCommand.wdHeader.header = 0x88;
+            this.wdCommand.wdHeader.header = WDCOMMAND_HEAD;
             this.wdCommand.wdHeader.command = WdCommandCode.Firm;
             this.wdCommand.wdHeader.extended = 0x00;
 
@@ -46,7 +46,7 @@ namespace Solriro.Commands
 
         public override bool ValidResponse(byte[] response)
         {
-            if ((response[0] != 0x88) ||
+            if ((response[0] != WDCOMMAND_HEAD) ||
                 (response[1] != 0xC3))
             {
                 return false;

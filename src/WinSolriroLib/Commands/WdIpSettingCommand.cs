@@ -78,7 +78,7 @@ namespace Solriro.Commands
                                     UInt16 port1,
                                     UInt16 port2)
         {
-            wdCommand.wdHeader.header = 0x88;
+            wdCommand.wdHeader.header = WDCOMMAND_HEAD;
             wdCommand.wdHeader.command = WdCommandCode.Ip;
             wdCommand.wdHeader.extended = 0;
 
@@ -120,11 +120,11 @@ namespace Solriro.Commands
         /// <returns></returns>
         public override bool ValidResponse(byte[] response)
         {
-            if ((response == null) || (response.Length < 3))
+            if ((response == null) || (response.Length < WDCOMMAND_HEADER_LENGTH))
             {
                 return false;
             }
-            if ((response[0] != 0x88) || (response[1] != 0xc1))
+            if ((response[0] != WDCOMMAND_HEAD) || (response[1] != 0xc1))
             {
                 return false;
             }

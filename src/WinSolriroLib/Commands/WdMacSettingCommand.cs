@@ -58,7 +58,7 @@ namespace Solriro.Commands
                                     String newMacAddress,
                                     String lotNumber)
         {
-            wdCommand.wdHeader.header = 0x88;
+            wdCommand.wdHeader.header = WDCOMMAND_HEAD;
             wdCommand.wdHeader.command = WdCommandCode.Mac;
             wdCommand.wdHeader.extended = 0;
 
@@ -97,11 +97,11 @@ namespace Solriro.Commands
         /// <returns></returns>
         public override bool ValidResponse(byte[] response)
         {
-            if ((response == null) || (response.Length < 3))
+            if ((response == null) || (response.Length < WDCOMMAND_HEADER_LENGTH))
             {
                 return false;
             }
-            if ((response[0] != 0x88) || (response[1] != 0xc2))
+            if ((response[0] != WDCOMMAND_HEAD) || (response[1] != 0xc2))
             {
                 return false;
             }

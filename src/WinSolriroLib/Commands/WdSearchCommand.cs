@@ -210,7 +210,7 @@ namespace Solriro.Commands
 
         public override byte[] GetBytes()
         {
-            byte[] bytes = new byte[3];
+            byte[] bytes = new byte[WDCOMMAND_HEADER_LENGTH];
 
             //構造体をbyte配列に変換する
             bytes[0] = this.wdCommand.wdHeader.header;
@@ -257,11 +257,11 @@ namespace Solriro.Commands
 
             int nameLength = Math.Min((int)wdResult.unitNameLength, response.Length - SEARCH_RESULT_FIXED_LENGTH);
 
-            wdResult.unitName = EthernetCommon.GetString(response, 32, nameLength);
+            wdResult.unitName = EthernetCommon.GetString(response, SEARCH_RESULT_FIXED_LENGTH, nameLength);
 
-            if (response.Length > 32 + nameLength + 1)
+            if (response.Length > SEARCH_RESULT_FIXED_LENGTH + nameLength + 1)
             {
-                wdResult.port2 = BitConverter.ToUInt16(response, 32 + nameLength);
+                wdResult.port2 = BitConverter.ToUInt16(response, SEARCH_RESULT_FIXED_LENGTH + nameLength);
             }
         }
     }
