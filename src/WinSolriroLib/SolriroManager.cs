@@ -79,7 +79,7 @@ namespace Solriro
             }
 
             bool received = false;
-            foreach (byte[] response in connector.RecivedData)
+            foreach (byte[] response in connector.ReceivedData)
             {
                 if (command.ValidResponse(response))
                 {

@@ -15,12 +15,12 @@ namespace Solriro.Commands
         /// <summary>
         /// ブロードキャストIP
         /// </summary>
-        public const string IP_BLOADCAST = "255.255.255.255";
+        public const string IP_BROADCAST = "255.255.255.255";
 
         /// <summary>
         /// ブロードキャストMAC
         /// </summary>
-        public const string MAC_BLOADCAST = "FF:FF:FF:FF:FF:FF";
+        public const string MAC_BROADCAST = "FF:FF:FF:FF:FF:FF";
 
         /// <summary>
         /// IP文字列からuint型に変換
@@ -35,12 +35,12 @@ namespace Solriro.Commands
 
             dot[0] = '.';
 
-            string[] dummy = strip.Split(dot);
-            if (dummy.Length == 4)
+            string[] parts = strip.Split(dot);
+            if (parts.Length == 4)
             {
                 for (int i = 0; i < 4; i++)
                 {
-                    if (uint.TryParse(dummy[i], out data))
+                    if (uint.TryParse(parts[i], out data))
                     {
                         ip |= (data << (8 * (3 - i)));
                     }
@@ -115,15 +115,15 @@ namespace Solriro.Commands
         public static int ConvMacAddr(string MacAddress, ref byte[] data, int offset)
         {
             int index = 0;
-            byte[] dummy = new byte[6];
+            byte[] macBytes = new byte[6];
 
             for (index = 0; index < 6; index++)
             {
-                Byte.TryParse(MacAddress.Substring(index * 3, 2), NumberStyles.AllowHexSpecifier, null, out dummy[index]);
+                Byte.TryParse(MacAddress.Substring(index * 3, 2), NumberStyles.AllowHexSpecifier, null, out macBytes[index]);
             }
 
             Array.Resize(ref data, offset + 6);
-            Array.Copy(dummy, 0, data, offset, 6);
+            Array.Copy(macBytes, 0, data, offset, 6);
             return data.Length;
         }
 

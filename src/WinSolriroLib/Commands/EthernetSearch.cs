@@ -52,11 +52,11 @@ namespace Solriro.Commands
 
                     searchDeviceId = new List<string>();
 
-                    foreach (byte[] devicesCode in connector.RecivedData)
+                    foreach (byte[] response in connector.ReceivedData)
                     {
-                        if (wdsearch.ValidResponse(devicesCode))
+                        if (wdsearch.ValidResponse(response))
                         {
-                            wdsearch.SetResponse(devicesCode);
+                            wdsearch.SetResponse(response);
 
                             if (!searchDeviceId.Contains(wdsearch.MacAddress))
                             {

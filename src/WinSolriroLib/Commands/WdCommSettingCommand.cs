@@ -209,49 +209,49 @@ namespace Solriro.Commands
 
             buffer[pos++] = this.wdCommand.dhcp;
 
-            byte[] num = System.BitConverter.GetBytes(this.wdCommand.ipAddress);
-            Array.Copy(num, 0, buffer, pos, num.Length);
-            pos += num.Length;
+            byte[] ipBytes = System.BitConverter.GetBytes(this.wdCommand.ipAddress);
+            Array.Copy(ipBytes, 0, buffer, pos, ipBytes.Length);
+            pos += ipBytes.Length;
 
-            byte[] num2 = System.BitConverter.GetBytes(this.wdCommand.subnetMask);
-            Array.Copy(num2, 0, buffer, pos, num2.Length);
-            pos += num2.Length;
+            byte[] subBytes = System.BitConverter.GetBytes(this.wdCommand.subnetMask);
+            Array.Copy(subBytes, 0, buffer, pos, subBytes.Length);
+            pos += subBytes.Length;
 
-            byte[] num3 = System.BitConverter.GetBytes(this.wdCommand.gateway);
-            Array.Copy(num3, 0, buffer, pos, num3.Length);
-            pos += num3.Length;
+            byte[] gateBytes = System.BitConverter.GetBytes(this.wdCommand.gateway);
+            Array.Copy(gateBytes, 0, buffer, pos, gateBytes.Length);
+            pos += gateBytes.Length;
 
 
             buffer[pos++] = (byte)this.wdCommand.com1.comMode;
             buffer[pos++] = (byte)this.wdCommand.com1.clientConnection;
 
-            byte[] b1 = System.BitConverter.GetBytes(this.wdCommand.com1.listenPort);
-            Array.Copy(b1, 0, buffer, pos, b1.Length);
-            pos += b1.Length;
+            byte[] listenPortBytes = System.BitConverter.GetBytes(this.wdCommand.com1.listenPort);
+            Array.Copy(listenPortBytes, 0, buffer, pos, listenPortBytes.Length);
+            pos += listenPortBytes.Length;
 
-            byte[] b2 = System.BitConverter.GetBytes(this.wdCommand.com1.disconnectTimeForServer);
-            Array.Copy(b2, 0, buffer, pos, b2.Length);
-            pos += b2.Length;
+            byte[] disTmServerBytes = System.BitConverter.GetBytes(this.wdCommand.com1.disconnectTimeForServer);
+            Array.Copy(disTmServerBytes, 0, buffer, pos, disTmServerBytes.Length);
+            pos += disTmServerBytes.Length;
 
-            byte[] b3 = System.BitConverter.GetBytes(this.wdCommand.com1.ipAddressForDevice);
-            Array.Copy(b3, 0, buffer, pos, b3.Length);
-            pos += b3.Length;
+            byte[] ipAddrDevBytes = System.BitConverter.GetBytes(this.wdCommand.com1.ipAddressForDevice);
+            Array.Copy(ipAddrDevBytes, 0, buffer, pos, ipAddrDevBytes.Length);
+            pos += ipAddrDevBytes.Length;
 
-            byte[] b4 = System.BitConverter.GetBytes(this.wdCommand.com1.portForDevice);
-            Array.Copy(b4, 0, buffer, pos, b4.Length);
-            pos += b4.Length;
+            byte[] portDevBytes = System.BitConverter.GetBytes(this.wdCommand.com1.portForDevice);
+            Array.Copy(portDevBytes, 0, buffer, pos, portDevBytes.Length);
+            pos += portDevBytes.Length;
 
-            byte[] b5 = System.BitConverter.GetBytes(this.wdCommand.com1.sourcePort);
-            Array.Copy(b5, 0, buffer, pos, b5.Length);
-            pos += b5.Length;
+            byte[] sourcePortBytes = System.BitConverter.GetBytes(this.wdCommand.com1.sourcePort);
+            Array.Copy(sourcePortBytes, 0, buffer, pos, sourcePortBytes.Length);
+            pos += sourcePortBytes.Length;
 
-            byte[] b6 = System.BitConverter.GetBytes(this.wdCommand.com1.disconnectTimeForClient);
-            Array.Copy(b6, 0, buffer, pos, b6.Length);
-            pos += b6.Length;
+            byte[] disTmClientBytes = System.BitConverter.GetBytes(this.wdCommand.com1.disconnectTimeForClient);
+            Array.Copy(disTmClientBytes, 0, buffer, pos, disTmClientBytes.Length);
+            pos += disTmClientBytes.Length;
 
-            byte[] b7 = System.BitConverter.GetBytes(this.wdCommand.com1.retryInterval);
-            Array.Copy(b7, 0, buffer, pos, b7.Length);
-            pos += b7.Length;
+            byte[] retryIntervalBytes = System.BitConverter.GetBytes(this.wdCommand.com1.retryInterval);
+            Array.Copy(retryIntervalBytes, 0, buffer, pos, retryIntervalBytes.Length);
+            pos += retryIntervalBytes.Length;
 
             buffer[pos++] = (byte)this.wdCommand.com1.comSpeed;
 
@@ -262,40 +262,40 @@ namespace Solriro.Commands
             buffer[pos++] = (byte)this.wdCommand.com1.terminationCode;
             buffer[pos++] = (byte)this.wdCommand.com1.flowControl;
 
-            byte[] b8 = System.BitConverter.GetBytes(this.wdCommand.com1.receiveTimeout);
-            Array.Copy(b8, 0, buffer, pos, b8.Length);
-            pos += b8.Length;
+            byte[] recvTmBytes = System.BitConverter.GetBytes(this.wdCommand.com1.receiveTimeout);
+            Array.Copy(recvTmBytes, 0, buffer, pos, recvTmBytes.Length);
+            pos += recvTmBytes.Length;
 
             buffer[pos++] = (byte)this.wdCommand.com2.comMode;
             buffer[pos++] = (byte)this.wdCommand.com2.clientConnection;
             
-            b1 = System.BitConverter.GetBytes(this.wdCommand.com2.listenPort);
-            Array.Copy(b1, 0, buffer, pos, b1.Length);
-            pos += b1.Length;
+            listenPortBytes = System.BitConverter.GetBytes(this.wdCommand.com2.listenPort);
+            Array.Copy(listenPortBytes, 0, buffer, pos, listenPortBytes.Length);
+            pos += listenPortBytes.Length;
 
-            b2 = System.BitConverter.GetBytes(this.wdCommand.com2.disconnectTimeForServer);
-            Array.Copy(b2, 0, buffer, pos, b2.Length);
-            pos += b2.Length;
+            disTmServerBytes = System.BitConverter.GetBytes(this.wdCommand.com2.disconnectTimeForServer);
+            Array.Copy(disTmServerBytes, 0, buffer, pos, disTmServerBytes.Length);
+            pos += disTmServerBytes.Length;
 
-            b3 = System.BitConverter.GetBytes(this.wdCommand.com2.ipAddressForDevice);
-            Array.Copy(b3, 0, buffer, pos, b3.Length);
-            pos += b3.Length;
+            ipAddrDevBytes = System.BitConverter.GetBytes(this.wdCommand.com2.ipAddressForDevice);
+            Array.Copy(ipAddrDevBytes, 0, buffer, pos, ipAddrDevBytes.Length);
+            pos += ipAddrDevBytes.Length;
 
-            b4 = System.BitConverter.GetBytes(this.wdCommand.com2.portForDevice);
-            Array.Copy(b4, 0, buffer, pos, b4.Length);
-            pos += b4.Length;
+            portDevBytes = System.BitConverter.GetBytes(this.wdCommand.com2.portForDevice);
+            Array.Copy(portDevBytes, 0, buffer, pos, portDevBytes.Length);
+            pos += portDevBytes.Length;
 
-            b5 = System.BitConverter.GetBytes(this.wdCommand.com2.sourcePort);
-            Array.Copy(b5, 0, buffer, pos, b5.Length);
-            pos += b5.Length;
+            sourcePortBytes = System.BitConverter.GetBytes(this.wdCommand.com2.sourcePort);
+            Array.Copy(sourcePortBytes, 0, buffer, pos, sourcePortBytes.Length);
+            pos += sourcePortBytes.Length;
 
-            b6 = System.BitConverter.GetBytes(this.wdCommand.com2.disconnectTimeForClient);
-            Array.Copy(b6, 0, buffer, pos, b6.Length);
-            pos += b6.Length;
+            disTmClientBytes = System.BitConverter.GetBytes(this.wdCommand.com2.disconnectTimeForClient);
+            Array.Copy(disTmClientBytes, 0, buffer, pos, disTmClientBytes.Length);
+            pos += disTmClientBytes.Length;
 
-            b7 = System.BitConverter.GetBytes(this.wdCommand.com2.retryInterval);
-            Array.Copy(b7, 0, buffer, pos, b7.Length);
-            pos += b7.Length;
+            retryIntervalBytes = System.BitConverter.GetBytes(this.wdCommand.com2.retryInterval);
+            Array.Copy(retryIntervalBytes, 0, buffer, pos, retryIntervalBytes.Length);
+            pos += retryIntervalBytes.Length;
 
             buffer[pos++] = (byte)this.wdCommand.com2.comSpeed;
 
@@ -306,9 +306,9 @@ namespace Solriro.Commands
             buffer[pos++] = (byte)this.wdCommand.com2.terminationCode;
             buffer[pos++] = (byte)this.wdCommand.com2.flowControl;
 
-            b8 = System.BitConverter.GetBytes(this.wdCommand.com2.receiveTimeout);
-            Array.Copy(b8, 0, buffer, pos, b8.Length);
-            pos += b8.Length;
+            recvTmBytes = System.BitConverter.GetBytes(this.wdCommand.com2.receiveTimeout);
+            Array.Copy(recvTmBytes, 0, buffer, pos, recvTmBytes.Length);
+            pos += recvTmBytes.Length;
 
             System.Array.Resize(ref buffer, pos);
 

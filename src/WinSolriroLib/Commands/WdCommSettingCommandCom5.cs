@@ -115,13 +115,13 @@ namespace Solriro.Commands
 			Array.Copy(ipAddrDevBytes, 0, ret, pos, ipAddrDevBytes.Length);
 			pos += ipAddrDevBytes.Length;
 
-			byte[] portDevByets = BitConverter.GetBytes(wdCommand.com1.portForDevice);
-			Array.Copy(portDevByets, 0, ret, pos, portDevByets.Length);
-			pos += portDevByets.Length;
+			byte[] portDevBytes = BitConverter.GetBytes(wdCommand.com1.portForDevice);
+			Array.Copy(portDevBytes, 0, ret, pos, portDevBytes.Length);
+			pos += portDevBytes.Length;
 
-			byte[] sourcePortByets = BitConverter.GetBytes(wdCommand.com1.sourcePort);
-			Array.Copy(sourcePortByets, 0, ret, pos, sourcePortByets.Length);
-			pos += sourcePortByets.Length;
+			byte[] sourcePortBytes = BitConverter.GetBytes(wdCommand.com1.sourcePort);
+			Array.Copy(sourcePortBytes, 0, ret, pos, sourcePortBytes.Length);
+			pos += sourcePortBytes.Length;
 
 			byte[] disTmClientBytes = BitConverter.GetBytes(wdCommand.com1.disconnectTimeForClient);
 			Array.Copy(disTmClientBytes, 0, ret, pos, disTmClientBytes.Length);

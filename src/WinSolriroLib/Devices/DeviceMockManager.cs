@@ -8,7 +8,7 @@ namespace Solriro.Devices
 {
 	public class DeviceMockManager
 	{
-		private static string mock_Path = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar + "MockDevs" + Path.DirectorySeparatorChar;
+		private static string mockPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar + "MockDevs" + Path.DirectorySeparatorChar;
 		private static Dictionary<string, Device> webMockDic = new Dictionary<string, Device>();
 		private static IList<Device> mocks = new List<Device>();
 
@@ -28,9 +28,9 @@ namespace Solriro.Devices
 		{
 			mocks.Clear();
 
-			if (Directory.Exists(mock_Path))
+			if (Directory.Exists(mockPath))
 			{
-				string[] files = Directory.GetFiles(mock_Path, "*.bin", SearchOption.TopDirectoryOnly);
+				string[] files = Directory.GetFiles(mockPath, "*.bin", SearchOption.TopDirectoryOnly);
 
 				foreach (string file in files)
 				{
@@ -81,12 +81,12 @@ namespace Solriro.Devices
 		/// <param name="dev"></param>
 		public static void WriteMockDevice(Device dev)
 		{
-			if (!Directory.Exists(mock_Path))
+			if (!Directory.Exists(mockPath))
 			{
-				Directory.CreateDirectory(mock_Path);
+				Directory.CreateDirectory(mockPath);
 			}
 
-			string filename = mock_Path + dev.DeviceId.CodeString + ".bin";
+			string filename = mockPath + dev.DeviceId.CodeString + ".bin";
 			using (FileStream fs = new FileStream(filename, FileMode.Create, FileAccess.Write))
 			{
 				BinaryFormatter bf = new BinaryFormatter();

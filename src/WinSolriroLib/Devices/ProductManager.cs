@@ -30,8 +30,8 @@ namespace Solriro.Devices
                 doc.Load(stream);
             }
 
-            XmlNode categospesNode = doc["Top"]["Categories"];
-            foreach (XmlNode node in categospesNode.ChildNodes)
+            XmlNode categoriesNode = doc["Top"]["Categories"];
+            foreach (XmlNode node in categoriesNode.ChildNodes)
             {
                 int categoryId = int.Parse(node.Attributes["Id"].InnerText, System.Globalization.NumberStyles.HexNumber);
                 string name = node["Name"].InnerText;

@@ -58,22 +58,22 @@ namespace Solriro.Drivers
 
             string[] array = instanceID.Split('\\');
 
-            byte[] src = Encoding.ASCII.GetBytes(array[2]);
-            byte[] src2 = new byte[12];
+            byte[] serial = Encoding.ASCII.GetBytes(array[2]);
+            byte[] deviceCode = new byte[12];
 
-            src2[0] = productId1;
-            src2[1] = productId2;
-            src2[2] = 0x00;
-            src2[3] = 0x00;
-            src2[4] = 0x00;
-            src2[5] = 0x00;
+            deviceCode[0] = productId1;
+            deviceCode[1] = productId2;
+            deviceCode[2] = 0x00;
+            deviceCode[3] = 0x00;
+            deviceCode[4] = 0x00;
+            deviceCode[5] = 0x00;
 
             for (int i = 6; i < 12; i++)
             {
-                src2[i] = src[i - 6];
+                deviceCode[i] = serial[i - 6];
             }
 
-            DeviceId uniqueId = new DeviceId(src2);
+            DeviceId uniqueId = new DeviceId(deviceCode);
 
             // 接続情報
             ConnectionInfo connectionInfo = new ConnectionInfo();

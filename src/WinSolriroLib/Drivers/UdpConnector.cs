@@ -29,7 +29,7 @@ namespace Solriro.Drivers
         /// <summary>
         /// 取得データ列
         /// </summary>
-        public List<byte[]> RecivedData
+        public List<byte[]> ReceivedData
         {
             get { return receiveData; }
         }

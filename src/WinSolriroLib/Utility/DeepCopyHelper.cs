@@ -13,13 +13,13 @@ namespace Solriro.Utility
             }
 
             T result;
-            DataContractSerializer b = new DataContractSerializer(target.GetType(), null, int.MaxValue, false, true, null);
+            DataContractSerializer serializer = new DataContractSerializer(target.GetType(), null, int.MaxValue, false, true, null);
 
-            using (MemoryStream m = new MemoryStream())
+            using (MemoryStream stream = new MemoryStream())
             {
-                b.WriteObject(m, target);
-                m.Position = 0;
-                result = (T)b.ReadObject(m);
+                serializer.WriteObject(stream, target);
+                stream.Position = 0;
+                result = (T)serializer.ReadObject(stream);
             }
             return result;
         }

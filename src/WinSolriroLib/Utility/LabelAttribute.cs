@@ -14,8 +14,8 @@ namespace Solriro.Utility
         /// 
         /// sample
         /// enum Fruit {
-        ///     [Label("りんごたりらち")]Apple,
-        ///     [Label("はち")]Pine
+        ///     [Label("りんご")]Apple,
+        ///     [Label("パイン")]Pine
         /// }
         /// </summary>
         public LabelAttribute(string label)
