@@ -7,7 +7,7 @@ namespace Solriro.Commands
     {
         public EthernetSearchOptions()
         {
-            LocalIp = "0.0.0.0";
+            LocalIp = EthernetCommon.IP_BLANK;
             UseConfigWDSearch = true;
             UseSolriroSearch = true;
         }
