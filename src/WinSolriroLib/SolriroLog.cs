@@ -89,7 +89,6 @@ namespace Solriro
 
 				// スタックトレースにプロジェクト内の本ソースがあるように調整する
 				System.Diagnostics.StackFrame sf = new StackFrame(stackDepth, true);
-				string sourceFile = System.IO.Path.GetFileName(sf.GetFileName());
 				string callerName = sf.GetMethod().Name;
 				int lineNumber = sf.GetFileLineNumber();
 

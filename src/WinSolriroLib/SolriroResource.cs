@@ -77,7 +77,7 @@ namespace Solriro
 			{
 				fs = new FileStream(Path.Combine(SolriroResource.DataPath, "Products", "Products.xml"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 			}
-			catch (Exception nException)
+			catch (Exception)
 			{
 				fs = null;
 			}

@@ -322,7 +322,7 @@ namespace Solriro.Commands
         {
             if (packet[offset] > 0)
             {
-                return EthernetCommon.GetString(packet, offset + 1, (int)packet[offset]);
+                return EthernetCommon.GetString(packet, offset + 1, packet[offset]);
             }
             else
             {

@@ -62,7 +62,7 @@ namespace Solriro.Commands
                             {
                                 searchDeviceId.Add(wdsearch.MacAddress);
 
-                                id = new DeviceId((UInt16)wdsearch.WDCode, wdsearch.MacAddress);
+                                id = new DeviceId(wdsearch.WDCode, wdsearch.MacAddress);
 
                                 groupId = null;
 

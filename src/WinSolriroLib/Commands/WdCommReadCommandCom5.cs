@@ -225,7 +225,7 @@ namespace Solriro.Commands
             {
                 int pos = 0;
                 this.wdResult.wdHeader.header = response[pos++];
-                this.wdResult.wdHeader.command = (WdCommandCode)(byte)(response[pos++] & ~0x80);
+                this.wdResult.wdHeader.command = (WdCommandCode)(response[pos++] & ~0x80);
                 this.wdResult.wdHeader.extended = response[pos++];
                 this.wdResult.macAddress = new byte[6];
                 Array.Copy(response, pos, this.wdResult.macAddress, 0, this.wdResult.macAddress.Length);

@@ -150,13 +150,9 @@ namespace Solriro.Commands
             byte[] bMac = null;
             EthernetCommon.ConvMacAddr(macAddress, ref bMac, 0);
             this.wdCommand.macAddress = bMac;
-            byte[] bUnt = null;
-            bUnt = EthernetCommon.GetBytes(unitName);
-            this.wdCommand.unitName = bUnt;
+            this.wdCommand.unitName = EthernetCommon.GetBytes(unitName);
             
-            byte[] bPas = null;
-            bPas = EthernetCommon.GetBytes(password);
-            this.wdCommand.password = bPas;
+            this.wdCommand.password = EthernetCommon.GetBytes(password);
             this.wdCommand.dhcp = dhcp;
             this.wdCommand.ipAddress = EthernetCommon.SwapUS32(EthernetCommon.ConvIp(ipAddress));
             this.wdCommand.subnetMask = EthernetCommon.SwapUS32(EthernetCommon.ConvIp(subnetMask));
@@ -223,7 +219,7 @@ namespace Solriro.Commands
 
 
             buffer[pos++] = (byte)this.wdCommand.com1.comMode;
-            buffer[pos++] = (byte)this.wdCommand.com1.clientConnection;
+            buffer[pos++] = this.wdCommand.com1.clientConnection;
 
             byte[] listenPortBytes = System.BitConverter.GetBytes(this.wdCommand.com1.listenPort);
             Array.Copy(listenPortBytes, 0, buffer, pos, listenPortBytes.Length);
@@ -267,7 +263,7 @@ namespace Solriro.Commands
             pos += recvTmBytes.Length;
 
             buffer[pos++] = (byte)this.wdCommand.com2.comMode;
-            buffer[pos++] = (byte)this.wdCommand.com2.clientConnection;
+            buffer[pos++] = this.wdCommand.com2.clientConnection;
             
             listenPortBytes = System.BitConverter.GetBytes(this.wdCommand.com2.listenPort);
             Array.Copy(listenPortBytes, 0, buffer, pos, listenPortBytes.Length);

@@ -151,7 +151,7 @@ namespace Solriro.Commands
 				Array.Copy(wdCommand.com2.answerRcvTmoData, 0, ret, pos, wdCommand.com2.answerRcvTmoData.Length);
 				pos += wdCommand.com2.answerRcvTmoData.Length;
 
-				ret[pos++] = (byte)wdCommand.com2.telnet;
+				ret[pos++] = wdCommand.com2.telnet;
 			}
 
 			Array.Resize(ref ret, pos);
@@ -164,7 +164,7 @@ namespace Solriro.Commands
 			try
 			{
 				wdResult.wdHeader.header = response[0];
-				wdResult.wdHeader.command = (WdCommandCode)(byte)(response[1] & ~0x80);
+				wdResult.wdHeader.command = (WdCommandCode)(response[1] & ~0x80);
 				wdResult.wdHeader.extended = response[2];
 			}
 			catch (Exception)

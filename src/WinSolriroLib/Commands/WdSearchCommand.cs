@@ -77,9 +77,9 @@ namespace Solriro.Commands
         {
             get
             {
-                ushort value = (ushort)wdResult.version[0];
+                ushort value = wdResult.version[0];
                 value <<= 8;
-                value |= (ushort)wdResult.version[1];
+                value |= wdResult.version[1];
                 if ((this.wdResult.version[0] & 0xF0) == 0)
                 {
                     value <<= 4;
@@ -255,7 +255,7 @@ namespace Solriro.Commands
 
             wdResult.unitNameLength = response[31];
 
-            int nameLength = Math.Min((int)wdResult.unitNameLength, response.Length - SEARCH_RESULT_FIXED_LENGTH);
+            int nameLength = Math.Min(wdResult.unitNameLength, response.Length - SEARCH_RESULT_FIXED_LENGTH);
 
             wdResult.unitName = EthernetCommon.GetString(response, SEARCH_RESULT_FIXED_LENGTH, nameLength);
 

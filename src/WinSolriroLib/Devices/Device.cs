@@ -21,8 +21,7 @@ namespace Solriro.Devices
 
         public static Device CreateDevice(DeviceId id, GroupId groupId, string name, ConnectionInfo connectionInfo, string version, string password, DeviceStatus status, LeafStatus leaf)
         {
-            Device device = new Device(id, groupId, name, connectionInfo, version, password, status, leaf);
-            return device;
+            return new Device(id, groupId, name, connectionInfo, version, password, status, leaf);
         }
 
     }

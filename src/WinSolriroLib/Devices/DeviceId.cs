@@ -137,7 +137,7 @@ namespace Solriro.Devices
                     message += Convert.ToChar(this.deviceCode[index]);
                 }
 
-                return message.ToString();
+                return message;
             }
         }
 

@@ -117,8 +117,7 @@ namespace Solriro.Devices
                 // ユニット情報をreadする
                 ProductManager.instance = new ProductManager();
             }
-            int productId = (int)wdCode;
-            return ContainsUid(productId);
+            return ContainsUid(wdCode);
         }
 
         static public bool ContainsUid(int uid)

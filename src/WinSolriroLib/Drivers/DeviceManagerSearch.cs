@@ -54,9 +54,7 @@ namespace Solriro.Drivers
             Regex reg = new Regex(@"\((.*?)\)");
             MatchCollection mc = reg.Matches(caption);
 
-            string instanceID = deviceId;
-
-            string[] array = instanceID.Split('\\');
+            string[] array = deviceId.Split('\\');
 
             byte[] serial = Encoding.ASCII.GetBytes(array[2]);
             byte[] deviceCode = new byte[12];

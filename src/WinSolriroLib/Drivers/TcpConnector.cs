@@ -71,7 +71,7 @@ namespace Solriro.Drivers
 
             try
             {
-                tcp = new TcpClient(dev.EthernetOptions.IpAddress, (int)dev.EthernetOptions.Port1);
+                tcp = new TcpClient(dev.EthernetOptions.IpAddress, dev.EthernetOptions.Port1);
                 networkStream = tcp.GetStream();
             }
             catch (Exception)

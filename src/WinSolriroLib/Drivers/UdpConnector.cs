@@ -46,7 +46,7 @@ namespace Solriro.Drivers
         public bool Open(int port, string localIp)
         {
             //接続先を作る
-            IPAddress ipaddress = new IPAddress(0);
+            IPAddress ipaddress;
             if (!IPAddress.TryParse(localIp, out ipaddress))
             {
                 return false;
