@@ -25,7 +25,7 @@ namespace Solriro
 
         public IList<Device> GetDevices()
         {
-            //デバイス管理のさぶるーちょ
+            //デバイス管理のサブルーチン
 
             SolriroLog.CounterStart("検索時間");
 

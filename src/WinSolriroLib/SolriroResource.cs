@@ -11,7 +11,7 @@ namespace Solriro
 		public enum BootAppType : short
 		{
 			Install,// 運用ディレクトリが変わる（Windowsによって）
-			Portable,//　運用ディレクトリがアプリクリケーションフォルダ
+			Portable,//　運用ディレクトリがアプリケーションフォルダ
 			UnitTest//　UnitTestの場合はC:ドライブの直下
 		}
 
